@@ -63,10 +63,12 @@ namespace VeldaTro.Scotland.Portable.Library
                         suid.Drb.sfd.SwSpread.Close();
                 }
                 // Read/write sharing lets several users keep the same data file open at once.
-                // Their writes are kept apart by the index locks.
+                // Their writes are kept apart by the index locks. Every stream of the data and
+                // the index is unbuffered (buffer size 1), so each read sees what other users
+                // wrote and each write reaches the file at once.
                 suid.FileStreamData = new System.IO.FileStream(suid.StrInputDataFile,
                     System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite,
-                    System.IO.FileShare.ReadWrite);
+                    System.IO.FileShare.ReadWrite, 1);
                 if (suid.Iwo.Ifo.Idft == InputDataFileType.DataSpread)
                 {
                     if (!CheckIntegrityOfDataHeader(suid))
@@ -129,7 +131,7 @@ namespace VeldaTro.Scotland.Portable.Library
                 }
                 suid.FileStreamIndex = new System.IO.FileStream(suid.StrInputIndexFile,
                     System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite,
-                    System.IO.FileShare.ReadWrite);
+                    System.IO.FileShare.ReadWrite, 1);
                 return true;
             }
             catch (Exception ex)
@@ -441,7 +443,8 @@ namespace VeldaTro.Scotland.Portable.Library
                                 {
                                     SerialNumber = suid.Sdis.SerialNumber,
                                     SlotNumber = i,
-                                    SlotSequence = suid.Sdis.SlotSequence
+                                    SlotSequence = suid.Sdis.SlotSequence,
+                                    HasBeenFound = true
                                 };
                                 suid.SerialNumbersInManaged.Add(suid.Sdis.SerialNumber, sim);
                             }
@@ -737,7 +740,7 @@ namespace VeldaTro.Scotland.Portable.Library
 
                     suid.FileStreamIndex = new System.IO.FileStream(suid.StrInputIndexFile,
                         System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite,
-                        System.IO.FileShare.ReadWrite);
+                        System.IO.FileShare.ReadWrite, 1);
                 }
                 else
                     DataIndexFileWholeUnlock(suid);
@@ -876,7 +879,7 @@ namespace VeldaTro.Scotland.Portable.Library
                             catch { }
                             suid.FileStreamIndex = new System.IO.FileStream(suid.StrInputIndexFile,
                                         System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite,
-                                        System.IO.FileShare.ReadWrite);
+                                        System.IO.FileShare.ReadWrite, 1);
                         }
                         else if (MessageBox.Show(suid.StrInputIndexFile + Environment.NewLine +
                         AllTexts.QUE_Managed_FrontLock,
@@ -994,7 +997,7 @@ namespace VeldaTro.Scotland.Portable.Library
                             catch { }
                             suid.FileStreamIndex = new System.IO.FileStream(suid.StrInputIndexFile,
                                         System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite,
-                                        System.IO.FileShare.ReadWrite);
+                                        System.IO.FileShare.ReadWrite, 1);
                         }
                         else if (MessageBox.Show(suid.StrInputIndexFile + Environment.NewLine +
                         AllTexts.QUE_Managed_FrontLock,
@@ -1499,7 +1502,7 @@ namespace VeldaTro.Scotland.Portable.Library
                     catch { }
                     suid.FileStreamData = new System.IO.FileStream(suid.StrInputDataFile,
                     System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite,
-                    System.IO.FileShare.ReadWrite);
+                    System.IO.FileShare.ReadWrite, 1);
                     position = suid.FileStreamData.Length;
                 }
                 // This process may have appended bytes that the reported file length does not yet
@@ -1916,7 +1919,7 @@ namespace VeldaTro.Scotland.Portable.Library
                     catch { }
                     suid.FileStreamData = new System.IO.FileStream(suid.StrInputDataFile,
                        System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite,
-                       System.IO.FileShare.ReadWrite);
+                       System.IO.FileShare.ReadWrite, 1);
                 }
             }
             catch (Exception ex)
@@ -1971,7 +1974,7 @@ namespace VeldaTro.Scotland.Portable.Library
                     catch { }
                     suid.FileStreamData = new System.IO.FileStream(suid.StrInputDataFile,
                        System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite,
-                       System.IO.FileShare.ReadWrite);
+                       System.IO.FileShare.ReadWrite, 1);
                 }
             }
             catch (Exception ex)
@@ -2039,7 +2042,7 @@ namespace VeldaTro.Scotland.Portable.Library
                     catch { }
                     suid.FileStreamData = new System.IO.FileStream(suid.StrInputDataFile,
                        System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite,
-                       System.IO.FileShare.ReadWrite);
+                       System.IO.FileShare.ReadWrite, 1);
                 }
             }
             catch (Exception ex)
@@ -2164,6 +2167,107 @@ namespace VeldaTro.Scotland.Portable.Library
                 MessageBoxButton.OK,
                 MessageBoxImage.Error);
             return;
+        }
+    }
+
+    // turning the record being entered into a line of the data file and back,
+    // and starting a new data file.
+    public class InputTools
+    {
+        // a new data file starts as OpenManagedDataFiles expects to find it:
+        // CSV with its preamble and header line, Unicode with its preamble alone,
+        // Ascii empty.
+        static public bool CreateNewDataFile(StartUpInputDetails suid, String strFile)
+        {
+            try
+            {
+                if (suid.Iwo.Ifo.Idft == InputDataFileType.DataSpread)
+                {
+                    // The writer is left open in SwSpread. OpenManagedDataFiles closes it, which
+                    // also flushes the header to disk.
+                    suid.Drb.sfd.SwSpread = new System.IO.StreamWriter(strFile, false, new UTF8Encoding(true));
+                    suid.Drb.sfd.SwSpread.Write(suid.Drb.OutputCSVHeaderToString() + "\r\n");
+                }
+                else if (suid.Iwo.Ifo.Idft == InputDataFileType.Unicode)
+                    System.IO.File.WriteAllBytes(strFile, Encoding.UTF8.GetPreamble());
+                else
+                    System.IO.File.WriteAllBytes(strFile, new byte[0]);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, AllTexts.INF_Banner_Request, MessageBoxButton.OK,
+                        MessageBoxImage.Error);
+            }
+            MessageBox.Show("Creating data file problem" + Environment.NewLine +
+                AllTexts.ERR_Managed_Failure,
+                AllTexts.INF_Banner_Request,
+                MessageBoxButton.OK,
+                MessageBoxImage.Error);
+            return false;
+        }
+
+        // the record of SerialNumberInUse with the answers of the current record.
+        // CSV: the serial then one field a data column, empty when not answered.
+        // fixed: spaces, with the serial and each answer in its own field.
+        static public string PutValuesToLine(StartUpInputDetails suid)
+        {
+            List<EntryDefinition> lstData = suid.Pdp.Entries.Where(ed => !ed.NoData).ToList();
+            InputEntryInfo[] aiei = suid.Iwi.IriCurrent.IeiDataValues;
+            if (suid.Iwo.Ifo.Idft == InputDataFileType.DataSpread)
+            {
+                StringBuilder sbCSV = new StringBuilder(suid.SerialNumberInUse.ToString());
+                foreach (InputEntryInfo iei in aiei)
+                    sbCSV.Append(',').Append(iei.iesCurrent == InputEntryStatus.IES_Completed ?
+                        iei.ievCurrent.ToString() : "");
+                return sbCSV.ToString();
+            }
+
+            // The line is as long as the furthest field, so every field has its place.
+            int nLength = lstData.Select(ed => ed.Location - 1 + ed.Width)
+                .Append(suid.Pdp.LocationSerial - 1 + suid.Pdp.WidthSerial).Max();
+            StringBuilder sbFixed = new StringBuilder(new String(' ', nLength));
+            PutValueToField(sbFixed, suid.SerialNumberInUse, suid.Pdp.LocationSerial, suid.Pdp.WidthSerial);
+            for (int c = 0; c < aiei.Length; c++)
+            {
+                if (aiei[c].iesCurrent == InputEntryStatus.IES_Completed)
+                    PutValueToField(sbFixed, aiei[c].ievCurrent, lstData[c].Location, lstData[c].Width);
+            }
+            return sbFixed.ToString();
+        }
+
+        // a number too wide for its field leaves the field blank, as PutValueToString gives.
+        static void PutValueToField(StringBuilder sb, long lValue, int nLocation, int nWidth)
+        {
+            RawDataConvert.PutValueToString(lValue, nWidth, out string strField);
+            sb.Remove(nLocation - 1, nWidth).Insert(nLocation - 1, strField);
+        }
+
+        // the reverse of PutValuesToLine: the answers of a data line go into the
+        // current record. A blank or non-number field is an unanswered entry.
+        static public bool GetValuesFromLine(StartUpInputDetails suid, String line)
+        {
+            List<EntryDefinition> lstData = suid.Pdp.Entries.Where(ed => !ed.NoData).ToList();
+            InputEntryInfo[] aiei = suid.Iwi.IriCurrent.IeiDataValues;
+            List<String> lstColumns = null;
+            if (suid.Iwo.Ifo.Idft == InputDataFileType.DataSpread &&
+                !InputManagedTools.GetColumnsFromCSVRecord(line, out lstColumns))
+                return false;
+
+            for (int c = 0; c < aiei.Length; c++)
+            {
+                long lValue = 0;
+                bool bAnswered;
+                // Column 0 of a CSV line is the serial. Trailing empty fields are trimmed off
+                // saved lines, so a missing column is an unanswered one.
+                if (lstColumns != null)
+                    bAnswered = c + 1 < lstColumns.Count && long.TryParse(lstColumns[c + 1].Trim(), out lValue);
+                else
+                    bAnswered = RawDataConvert.GetValueFromString(line, lstData[c].Location - 1, lstData[c].Width, out lValue);
+                aiei[c] = new InputEntryInfo(lValue,
+                    bAnswered ? InputEntryStatus.IES_Completed : InputEntryStatus.IES_Empty);
+            }
+            return true;
         }
     }
 }
