@@ -16,7 +16,7 @@ namespace VeldaTro.Scotland.Tests
             "{\"Name\":\"Q2\",\"Filter\":\"Q1=1\",\"Location\":6,\"Width\":3},{\"Name\":\"ZZZEND\",\"NoData\":true}]";
 
         /// <summary>A project file in a new folder, read as the program reads it.</summary>
-        public static StartUpInputDetails NewProject(string strType, string strEntries = Entries, string strFolder = null)
+        internal static StartUpInputDetails NewProject(string strType, string strEntries = Entries, string strFolder = null)
         {
             strFolder ??= Directory.CreateTempSubdirectory("velda").FullName;
             string strPath = Path.Combine(strFolder, "Study.json");
@@ -26,10 +26,10 @@ namespace VeldaTro.Scotland.Tests
             return StartUpInputDetails.FromProjectFile(strPath);
         }
 
-        public static string DataFile(StartUpInputDetails suid, string strExt) =>
+        internal static string DataFile(StartUpInputDetails suid, string strExt) =>
             Path.Combine(Path.GetDirectoryName(suid.Pdp.FullPath), "Study_" + Environment.UserName + strExt);
 
-        public static StartUpInputDetails Open(StartUpInputDetails suid)
+        internal static StartUpInputDetails Open(StartUpInputDetails suid)
         {
             MessageBox.Answer = MessageBoxResult.Yes;
             Assert.True(InputManagedTools.OpenManagedDataFiles(suid, Path.GetDirectoryName(suid.Pdp.FullPath)));
@@ -39,14 +39,14 @@ namespace VeldaTro.Scotland.Tests
         }
 
         /// <summary>Starts and saves a new record as the input window does.</summary>
-        public static void AddRecord(StartUpInputDetails suid, long lSerial, string strRecord)
+        internal static void AddRecord(StartUpInputDetails suid, long lSerial, string strRecord)
         {
             suid.SerialNumberInUse = lSerial;
             Assert.True(InputManagedTools.AddSlotToDataIndexFile(suid));
             Assert.True(InputManagedTools.AddNewRecordToDataManaged(suid, strRecord));
         }
 
-        public static string ReadBack(StartUpInputDetails suid, long lSerial)
+        internal static string ReadBack(StartUpInputDetails suid, long lSerial)
         {
             suid.SlotNumberInUse = suid.SerialNumbersInManaged[lSerial].SlotNumber;
             Assert.True(InputManagedTools.DataIndexFileSlotRead(suid));
