@@ -84,6 +84,22 @@ namespace VeldaTro.Scotland.Tests
         }
 
         [Fact]
+        public void OpenUsesTheChosenFileOrStopsWhenCancelled()
+        {
+            StartUpInputDetails suid = NewProject("Unicode");
+            suid.Iwo.Ifo.AllowChangeLocation = true;
+            Microsoft.Win32.OpenFileDialog.Chosen = null;
+            Assert.False(InputManagedTools.OpenManagedDataFiles(suid, Path.GetDirectoryName(suid.Pdp.FullPath)));
+
+            Microsoft.Win32.OpenFileDialog.Chosen = Path.Combine(Path.GetDirectoryName(suid.Pdp.FullPath), "Other.UNI");
+            Open(suid);
+            Assert.Equal(Bom, File.ReadAllBytes(Microsoft.Win32.OpenFileDialog.Chosen));
+            Assert.EndsWith("Other.uni_index", suid.StrInputIndexFile);
+            Assert.Equal(0, suid.Sdif.Slots);
+            InputManagedTools.CloseManagedDataFiles(suid);
+        }
+
+        [Fact]
         public void OpenTurnsAsciiWithPreambleIntoUnicodeAndRebuildsShortIndex()
         {
             StartUpInputDetails suid = NewProject("Ascii");
@@ -133,6 +149,8 @@ namespace VeldaTro.Scotland.Tests
 
             Assert.True(InputManagedTools.UpdateAddedToDataIndexFile(suidB));
             Assert.Equal("10,1,5", ReadBack(suidB, 10));
+            Assert.True(InputManagedTools.UpdateRecordInDataManaged(suidA, "10,2", 10));
+            Assert.Equal("10,2", ReadBack(suidB, 10));
             AddRecord(suidA, 11, "11,2");
             Assert.True(InputManagedTools.UpdateWholeDataIndexFile(suidB));
             Assert.Equal(new long[] { 10, 11 }, suidB.SerialNumbersInManaged.Keys);

@@ -31,6 +31,5 @@ namespace VeldaTro.Scotland.Portable.Library
         public const string ERR_Project_Read = "The project file could not be read. Start the program with a project file.";
         public const string ERR_Serial_Unknown = "There is no record with this serial number.";
         public const string ERR_Filter_NoEntry = "The filter names no data entry:";
-        public const string INF_Record_Saved = "Record saved.";
     }
 }

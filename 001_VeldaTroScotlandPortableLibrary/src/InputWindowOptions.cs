@@ -6,11 +6,14 @@ namespace VeldaTro.Scotland.Portable.Library
         public InputSessionDetails Isd = new InputSessionDetails();
 
         /// <summary>
-        /// Ifo is a struct, so the memberwise copy already holds options of its own.
+        /// Ifo is a struct, so the memberwise copy already holds options of its own; Isd is
+        /// copied apart too, so nothing of the clone is shared.
         /// </summary>
         public InputWindowOptions Clone()
         {
-            return (InputWindowOptions)MemberwiseClone();
+            InputWindowOptions iwoNew = (InputWindowOptions)MemberwiseClone();
+            iwoNew.Isd = new InputSessionDetails() { StrUserName = Isd.StrUserName };
+            return iwoNew;
         }
 
         /// <summary>
