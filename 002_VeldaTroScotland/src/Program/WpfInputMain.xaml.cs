@@ -100,7 +100,7 @@ namespace VeldaTro.Scotland.Program
                     BeginRecord(lSerial);
                 }
             }
-            ShowEntry(NextPosition(-1));
+            ShowEntry(bRecordInHand ? NextPosition(-1) : -1);
         }
 
         private void BeginRecord(long lSerial)

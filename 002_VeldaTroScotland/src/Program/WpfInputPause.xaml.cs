@@ -60,14 +60,14 @@ namespace VeldaTro.Scotland.Program
             // Edits go to a clone so that Cancel leaves the live options untouched; they are
             // copied back only on OK or on a review jump.
             iwoNew = iwo.Clone();
-            // Reset after the clone so that a resume without any checkbox change reports plain
-            // IPRResume.
-            changedShow = false;
             checkBoxResponseKeys.IsChecked = iwoNew.Ifo.ShowResponseKeys;
             checkBoxListEntries.IsChecked = iwoNew.Ifo.ShowEntryList;
             checkBoxShowFilters.IsChecked = iwoNew.Ifo.ShowFilters;
             checkBoxShowVariables.IsChecked = iwoNew.Ifo.ShowVariables;
             checkBoxShowZZZ.IsChecked = iwoNew.Ifo.ShowZZZ;
+            // Reset after the checkboxes are set, as setting one raises its Checked handler, so
+            // that a resume without any checkbox change reports plain IPRResume.
+            changedShow = false;
 
             checkBoxResponseKeys.IsEnabled = iwo.Ifo.AllowChangeResponseKeys;
             checkBoxListEntries.IsEnabled = iwoNew.Ifo.AllowChangeShowList;
