@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -81,6 +82,14 @@ namespace VeldaTro.Scotland.Tests
             Assert.False(InputManagedTools.OpenManagedDataFiles(suid, Path.GetDirectoryName(suid.Pdp.FullPath)));
             Assert.Contains(MessageBox.Shown, s => s.EndsWith(AllTexts.ERR_File_Header));
             suid.FileStreamData.Close();
+
+            // A folder where the index should be: the index can't be built, so the open stops.
+            suid = NewProject("Unicode");
+            Directory.CreateDirectory(DataFile(suid, ".uni_index"));
+            MessageBox.Answer = MessageBoxResult.Yes;
+            Assert.False(InputManagedTools.OpenManagedDataFiles(suid, Path.GetDirectoryName(suid.Pdp.FullPath)));
+            Assert.DoesNotContain(MessageBox.Shown, s => s.StartsWith(AllTexts.INF_File_Created));
+            InputManagedTools.CloseManagedDataFiles(suid);
         }
 
         [Fact]
@@ -135,6 +144,18 @@ namespace VeldaTro.Scotland.Tests
             Assert.Equal(7, suid.Sdis.ByteLength);
             Assert.Equal(4, suid.SlotNumberInUse);
             InputManagedTools.CloseManagedDataFiles(suid);
+
+            // A quoted CSV field may hold a line break; a quote in a fixed-format line is plain text.
+            File.WriteAllBytes(DataFile(suid, ".csv"), Bom.Concat(Encoding.ASCII.GetBytes("Serial,Q1,Q2\r\n5,\"1\r\n2\",\r\n6,1,\r\n")).ToArray());
+            File.Delete(suid.StrInputIndexFile);
+            Open(suid);
+            Assert.Equal(new long[] { 5, 6 }, suid.SerialNumbersInManaged.Keys);
+            InputManagedTools.CloseManagedDataFiles(suid);
+            suid = NewProject("Ascii", Entries, Path.GetDirectoryName(suid.Pdp.FullPath));
+            File.WriteAllBytes(DataFile(suid, ".asc"), Encoding.ASCII.GetBytes("   5\"   \r\n   6    \r\n"));
+            Open(suid);
+            Assert.Equal(new long[] { 5, 6 }, suid.SerialNumbersInManaged.Keys);
+            InputManagedTools.CloseManagedDataFiles(suid);
         }
 
         [Fact]
@@ -155,6 +176,23 @@ namespace VeldaTro.Scotland.Tests
             Assert.True(InputManagedTools.UpdateWholeDataIndexFile(suidB));
             Assert.Equal(new long[] { 10, 11 }, suidB.SerialNumbersInManaged.Keys);
             Assert.Equal("11,2", ReadBack(suidB, 11));
+
+            // Another computer holds the add lock (index bytes 24..27) and the user won't wait.
+            var psi = new ProcessStartInfo("python3") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            foreach (string strArg in new[] { "-c", "import fcntl,sys;f=open(sys.argv[1],'r+b');fcntl.lockf(f,fcntl.LOCK_EX,4,24);print(1,flush=True);sys.stdin.read()", suidA.StrInputIndexFile })
+                psi.ArgumentList.Add(strArg);
+            using (Process p = Process.Start(psi))
+            {
+                p.StandardOutput.ReadLine();
+                long lLength = new FileInfo(suidA.StrInputDataFile).Length;
+                MessageBox.Answer = MessageBoxResult.No;
+                suidA.SerialNumberInUse = 12;
+                Assert.True(InputManagedTools.AddSlotToDataIndexFile(suidA));
+                Assert.False(InputManagedTools.AddNewRecordToDataManaged(suidA, "12,1"));
+                Assert.Equal(lLength, new FileInfo(suidA.StrInputDataFile).Length);
+                p.StandardInput.Close();
+                p.WaitForExit();
+            }
             InputManagedTools.CloseManagedDataFiles(suidA);
             InputManagedTools.CloseManagedDataFiles(suidB);
         }
@@ -198,6 +236,12 @@ namespace VeldaTro.Scotland.Tests
             Assert.Equal(new string(' ', nOldLength - Environment.NewLine.Length) + Environment.NewLine,
                 ReadDataBytes(suid, lAddress, nOldLength));
             Assert.Equal("7,2", ReadBack(suid, 7));
+
+            // A changed serial that no longer fits in place moves with the record.
+            Assert.True(InputManagedTools.UpdateRecordInDataManaged(suid, "70,2,99", 70));
+            Assert.True(InputManagedTools.ReadWholeDataIndexFile(suid));
+            Assert.Equal(new long[] { 6, 70 }, suid.SerialNumbersInManaged.Keys);
+            Assert.Equal("70,2,99", ReadBack(suid, 70));
             InputManagedTools.CloseManagedDataFiles(suid);
         }
 
@@ -228,6 +272,29 @@ namespace VeldaTro.Scotland.Tests
             Assert.Equal(suid.HashHeader, suid.Sdif.HashHeader);
             Assert.Equal(new long[] { 3 }, suid.SerialNumbersInManaged.Keys);
             InputManagedTools.CloseManagedDataFiles(suid);
+        }
+
+        [Fact]
+        public void UpdateAfterAnotherUserRebuiltTheIndexKeepsItsSlot()
+        {
+            StartUpInputDetails suidA = NewProject("DataSpread");
+            File.WriteAllBytes(DataFile(suidA, ".csv"), Bom.Concat(Encoding.ASCII.GetBytes("Serial,Q1,Q2\r\n3,1,5\r\n4,2\r\n")).ToArray());
+            Open(suidA);
+            StartUpInputDetails suidB = Open(NewProject("DataSpread", Entries, Path.GetDirectoryName(suidA.Pdp.FullPath)));
+            Assert.True(InputManagedTools.BuildDataIndexFile(suidA, false));
+
+            // The other user opens serial 3 as the input window does, and saves it.
+            Assert.True(InputManagedTools.UpdateWholeDataIndexFile(suidB));
+            suidB.SlotNumberInUse = suidB.SerialNumbersInManaged[3].SlotNumber;
+            Assert.True(InputManagedTools.DataIndexFileSlotLock(suidB));
+            Assert.True(InputManagedTools.DataIndexFileSlotRead(suidB));
+            Assert.True(InputManagedTools.UpdateRecordInDataManaged(suidB, "3,2", 3));
+
+            Assert.True(InputManagedTools.ReadWholeDataIndexFile(suidA));
+            Assert.Equal("3,2", ReadBack(suidA, 3));
+            Assert.Equal("4,2", ReadBack(suidA, 4).TrimEnd('\r'));
+            InputManagedTools.CloseManagedDataFiles(suidA);
+            InputManagedTools.CloseManagedDataFiles(suidB);
         }
 
         [Fact]

@@ -117,7 +117,8 @@ namespace VeldaTro.Scotland.Portable.Library
                 }
                 if (bBuildNewIndex)
                 {
-                    BuildDataIndexFile(suid, true);
+                    if (!BuildDataIndexFile(suid, true))
+                        return false;
 
                     MessageBox.Show(AllTexts.INF_File_Created + Environment.NewLine +
                         suid.StrInputIndexFile,
@@ -129,6 +130,8 @@ namespace VeldaTro.Scotland.Portable.Library
                     // so the first front lock does not trigger another full reread.
                     ReadWholeDataIndexFile(suid);
                 }
+                // A fresh build leaves its own stream of the index open, so it is closed first.
+                suid.FileStreamIndex?.Close();
                 suid.FileStreamIndex = new System.IO.FileStream(suid.StrInputIndexFile,
                     System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite,
                     System.IO.FileShare.ReadWrite, 1);
@@ -980,7 +983,13 @@ namespace VeldaTro.Scotland.Portable.Library
                             if (suid.Sdif.SequenceWholeIndex != suid.SequenceWholeLastRead)
                             {
                                 DataIndexFileFrontUnlock(suid);
+                                // The reread goes through every slot, so the slot of the record
+                                // being added or updated is kept and put back.
+                                StructDataIndexSlot sdisKeep = suid.Sdis;
+                                int nSlotKeep = suid.SlotNumberInUse;
                                 ReadWholeDataIndexFile(suid);
+                                suid.Sdis = sdisKeep;
+                                suid.SlotNumberInUse = nSlotKeep;
                                 // The front lock is released before the full reread and taken
                                 // again on the next pass. The front page is then checked once more
                                 // against the state just loaded.
@@ -1483,10 +1492,11 @@ namespace VeldaTro.Scotland.Portable.Library
             position = -1;
             try
             {
-                // The add lock is held when this returns. The caller must release it with
+                // The add lock is held when this returns true. The caller must release it with
                 // DataIndexFileFrontAddUnlock once the record is written, on success and on
                 // failure.
-                DataIndexFileFrontAddLock(suid);
+                if (!DataIndexFileFrontAddLock(suid))
+                    return false;
                 try
                 {
                     position = suid.FileStreamData.Length;
@@ -1635,6 +1645,7 @@ namespace VeldaTro.Scotland.Portable.Library
                     suid.Sdis.ByteLength = asBytes.Length;
                     suid.Sdis.AddressInData = lPosition + 1;
                     suid.Sdis.SlotSequence++;
+                    suid.Sdis.SerialNumber = newSerial;
 
                     if (!WriteRecordToManagedData(suid, asBytes))
                     {
@@ -1697,9 +1708,9 @@ namespace VeldaTro.Scotland.Portable.Library
                         break;
                     }
                     byte b = (byte)n;
-                    // Outside DataSpread files, a CR inside double quotes does not end the line,
+                    // In DataSpread files, a CR inside double quotes does not end the line,
                     // so a quoted field may span lines.
-                    if (suid.Iwo.Ifo.Idft != InputDataFileType.DataSpread && b == 34)  //"quotes"
+                    if (suid.Iwo.Ifo.Idft == InputDataFileType.DataSpread && b == 34)  //"quotes"
                         bInQuotes = !bInQuotes;
                     else if (b == 13) // CR
                     {
