@@ -82,9 +82,8 @@ namespace VeldaTro.Scotland.Portable.Library
                     bool bUTF8 = true;
                     if(bFileStart.Length == abBOM.Length)
                     {
-                        // Three bytes are compared, which is the length of the UTF-8 preamble. A
-                        // match switches the file type to Unicode.
-                        for (int i = 0; i < 3; i++)
+                        // A match of the whole UTF-8 preamble switches the file type to Unicode.
+                        for (int i = 0; i < abBOM.Length; i++)
                         {
                             if (bFileStart[i] != abBOM[i])
                                 bUTF8 = false;
@@ -432,7 +431,7 @@ namespace VeldaTro.Scotland.Portable.Library
                         {
                             if (suid.SerialNumbersInManaged.ContainsKey(suid.Sdis.SerialNumber))
                             {
-                                SerialNumberInManaged sim = (SerialNumberInManaged)suid.SerialNumbersInManaged[suid.Sdis.SerialNumber];
+                                SerialNumberInManaged sim = suid.SerialNumbersInManaged[suid.Sdis.SerialNumber];
                                 sim.SlotNumber = i;
                                 sim.HasBeenFound = true;
                                 // A changed SlotSequence means someone else rewrote the record, so
@@ -515,7 +514,7 @@ namespace VeldaTro.Scotland.Portable.Library
                         {
                             if (suid.SerialNumbersInManaged.ContainsKey(suid.Sdis.SerialNumber))
                             {
-                                SerialNumberInManaged sim = (SerialNumberInManaged)suid.SerialNumbersInManaged[suid.Sdis.SerialNumber];
+                                SerialNumberInManaged sim = suid.SerialNumbersInManaged[suid.Sdis.SerialNumber];
                                 sim.SlotNumber = i;
                                 sim.HasBeenFound = true;
                                 if (suid.Sdis.SlotSequence != sim.SlotSequence)
@@ -603,8 +602,7 @@ namespace VeldaTro.Scotland.Portable.Library
                 // which is the signal to update the file intelligently
 
                 suid.IndexVersion = ++suid.Sdif.SequenceWholeIndex;
-                long lFileLen = suid.FileStreamData.Length;
-                suid.DataFileSizeNow = lFileLen;
+                suid.DataFileSizeNow = suid.FileStreamData.Length;
 
                 bool bLast = false;
 
@@ -714,7 +712,7 @@ namespace VeldaTro.Scotland.Portable.Library
                     else
                         dSerialsRead.Add(lSerial);
 
-                    StructDataIndexSlot sdis = new StructDataIndexSlot()
+                    suid.Sdis = new StructDataIndexSlot()
                     {
                         SerialNumber = lSerial,
                         AddressInData = lLineStart + 1,
@@ -722,11 +720,10 @@ namespace VeldaTro.Scotland.Portable.Library
                         SlotSequence = 1,
                         SlotNumber = nSlots
                     };
-                    suid.Sdis = sdis;
                     suid.SlotNumberInUse = nSlots;
                     DataIndexFileSlotWrite(suid);
 
-                    suid.UsedSpaceSizeNow += (int)lLine;
+                    suid.UsedSpaceSizeNow += lLine;
                 }
                 
                 suid.Sdif.Slots = nSlots;
@@ -800,7 +797,7 @@ namespace VeldaTro.Scotland.Portable.Library
 
                 DataIndexFileFrontWrite(suid);
 
-                StructDataIndexSlot sdis = new StructDataIndexSlot()
+                suid.Sdis = new StructDataIndexSlot()
                 {
                     SerialNumber = suid.SerialNumberInUse,
                     AddressInData = 0,
@@ -808,7 +805,6 @@ namespace VeldaTro.Scotland.Portable.Library
                     SlotSequence = 1,
                     SlotNumber = suid.SlotNumberInUse
                 };
-                suid.Sdis = sdis;
                 DataIndexFileSlotWrite(suid);
 
                 DataIndexFileFrontUnlock(suid);
