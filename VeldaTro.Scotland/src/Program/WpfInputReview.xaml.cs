@@ -76,16 +76,16 @@ namespace VeldaTro.Scotland.Program
                     else if (iw >= iwi.IriCurrent.IndexRandomReached) 
                         continue;
 
-                    var ire = new InputRecordCheck(0, suid.Dec, iwi.IriCurrent, dl);
+                    var irc = new InputRecordCheck(0, suid.Dec, iwi.IriCurrent, dl);
                     // A negative column means the entry stores no data, so a completed placeholder
                     // value is checked against the filters instead.
-                    var p = irb.ColumnsInData[iwei.IndexEntry];
-                    if (p >= 0)
-                        ire.irct = new InputRecordCheck.InputRecordCheckThis(iwi.Pdp.Entries[iwei.IndexEntry], iwi.IriCurrent.IeiDataValues[p]);
+                    var iColumn = irb.ColumnsInData[iwei.IndexEntry];
+                    if (iColumn >= 0)
+                        irc.irct = new InputRecordCheck.InputRecordCheckThis(iwi.Pdp.Entries[iwei.IndexEntry], iwi.IriCurrent.IeiDataValues[iColumn]);
                     else
-                        ire.irct = new InputRecordCheck.InputRecordCheckThis(iwi.Pdp.Entries[iwei.IndexEntry], new InputEntryInfo(0, InputEntryStatus.IES_Completed));
+                        irc.irct = new InputRecordCheck.InputRecordCheckThis(iwi.Pdp.Entries[iwei.IndexEntry], new InputEntryInfo(0, InputEntryStatus.IES_Completed));
                     // Entries that the current filters would skip are left out of the review.
-                    if (irb.IsFiltered(ire))
+                    if (irb.IsFiltered(irc))
                         continue;
 
                     // Sequence is the one-based entry number (IndexEntry + 1), which is parsed
@@ -97,14 +97,14 @@ namespace VeldaTro.Scotland.Program
                         lc.Text = irb.CarryForwardText(iwi.IriCurrent, iwei.IndexEntry + 1, lc.Text);
 
                     // Entries without a data column show an empty answer.
-                    var s = "";
-                    if (p >= 0)
+                    var strAnswer = "";
+                    if (iColumn >= 0)
                     {
-                        s = DataConvert.DataValueToString(iwi.IriCurrent.IeiDataValues[p].ievCurrent, iwi.Pdp.Entries[iwei.IndexEntry]);
-                        if (!string.IsNullOrWhiteSpace(s) && s.Contains('['))
-                             s = irb.CarryForwardText(iwi.IriCurrent, iwei.IndexEntry + 1, s);
+                        strAnswer = DataConvert.DataValueToString(iwi.IriCurrent.IeiDataValues[iColumn].ievCurrent, iwi.Pdp.Entries[iwei.IndexEntry]);
+                        if (!string.IsNullOrWhiteSpace(strAnswer) && strAnswer.Contains('['))
+                             strAnswer = irb.CarryForwardText(iwi.IriCurrent, iwei.IndexEntry + 1, strAnswer);
                     }
-                    lc.Answers = s;
+                    lc.Answers = strAnswer;
                     lvcs.Add(lc);
                 }
                 listViewReview.ItemsSource = lvcs;
